@@ -1,0 +1,241 @@
+using System;
+using System.Collections;
+using System.Data.OleDb;
+using System.IO;
+using dnkp;
+using Xunit;
+
+// The calls share one static connection and one fp.db, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace dnkp.Tests
+{
+    public class FpManagerTests
+    {
+        // fp.db as the build ships it; each test starts from it.
+        private static readonly byte[] shipped = File.ReadAllBytes(FpManager.cpath + "fp.db");
+
+        public FpManagerTests()
+        {
+            File.WriteAllBytes(FpManager.cpath + "fp.db", shipped);
+        }
+
+        private static ArrayList Items(params string[] names)
+        {
+            ArrayList mxxx = new ArrayList();
+            foreach (string name in names)
+            {
+                fpmx mx = new fpmx();
+                mx.pm = name;
+                mx.gg = "1kg";
+                mx.dw = "箱";
+                mx.sl = 2.5f;
+                mx.dj = 4;
+                mx.je = 10;
+                mxxx.Add(mx);
+            }
+            return mxxx;
+        }
+
+        private static string Names(ArrayList items)
+        {
+            string names = "";
+            foreach (fpmx mx in items)
+            {
+                names += mx.pm + ";";
+            }
+            return names;
+        }
+
+        private static int Kjfp(string fphm, DateTime kprq, ArrayList mxxx)
+        {
+            return FpManager.KJFP("123", "1100", fphm, "0", "买方", kprq, kprq, kprq, "货物", 20, "收款人", "开票人", mxxx,
+                "00000001", "零售", "");
+        }
+
+        [Fact]
+        public void Job1_SystemParameters()
+        {
+            Assert.Equal(1, FpManager.ModifyCS("110101000000001"));
+            Assert.Equal(1, FpManager.UpdateOrien("1"));
+            xtcs cs = new xtcs();
+            Assert.True(FpManager.GetCS(ref cs));
+            Assert.Equal("110101000000001", cs.nsrsbh);
+            Assert.Equal("1", cs.orientation);
+            Assert.Equal("0", cs.lockvalue);
+        }
+
+        [Fact]
+        public void Job2_InvoiceKinds()
+        {
+            Assert.Equal(1, FpManager.AddFp("1100", "普通发票"));
+            Assert.Equal(0, FpManager.AddFp("1100", "另一名称"));
+            Assert.Equal(1, FpManager.AddFp("2200", "农产品"));
+            ArrayList all = FpManager.GetDmFp();
+            Assert.Equal(2, all.Count);
+            Assert.Equal("1100", ((dm_fp)all[0]).fpdm);
+            Assert.Equal("农产品", ((dm_fp)all[1]).fpmc);
+            Assert.Equal("普通发票", FpManager.GetFpmcByDm("1100"));
+            Assert.Equal("", FpManager.GetFpmcByDm("9999"));
+        }
+
+        [Fact]
+        public void Job3_IssueInvoice()
+        {
+            FpManager.AddFpkc("1100", "00000001", "00000100");
+            Assert.Equal(1, Kjfp("00000005", DateTime.Now, Items("苹果", "梨")));
+            ArrayList items = FpManager.GetFpmx("1100", "00000005");
+            Assert.Equal("苹果;梨;", Names(items));
+            fpmx mx = (fpmx)items[1];
+            Assert.Equal("1kg", mx.gg);
+            Assert.Equal("箱", mx.dw);
+            Assert.Equal(2.5f, mx.sl);
+            Assert.Equal(4, mx.dj);
+            Assert.Equal(10, mx.je);
+            string fpqh, fpkjh;
+            Assert.Equal(1, FpManager.SelectFpkjh("1100", out fpqh, out fpkjh));
+            Assert.Equal("00000005", fpkjh);
+            Assert.Equal(0, Kjfp("00000005", DateTime.Now, Items("桃")));
+            Assert.Equal("苹果;梨;", Names(FpManager.GetFpmx("1100", "00000005")));
+        }
+
+        [Fact]
+        public void Job3_FailedItemRollsBackTheWholeInvoice()
+        {
+            FpManager.AddFpkc("1100", "00000001", "00000100");
+            ArrayList mxxx = Items("苹果");
+            mxxx.Add("不是明细");
+            Assert.Equal(-1, Kjfp("00000006", new DateTime(2026, 11, 3), mxxx));
+            Assert.Empty(FpManager.GetFpmx("1100", "00000006"));
+            Assert.Empty(FpManager.GetYjdInitialData("2026-11-01"));
+            string fpqh, fpkjh;
+            FpManager.SelectFpkjh("1100", out fpqh, out fpkjh);
+            Assert.Equal("", fpkjh);
+        }
+
+        [Fact]
+        public void Job4_IssueAgriculturalInvoice()
+        {
+            FpManager.AddFpkc("2200", "00000001", "00000050");
+            Assert.Equal(1, FpManager.KJFP_Ncp("123", "2200", "00000001", "1", "农户", DateTime.Now, DateTime.Now, DateTime.Now,
+                "粮食", 30, "收款人", "开票人", Items("稻谷", "玉米"), "00000001", "110101190001010000", "电话", "地址", 30, 0.1, 3, ""));
+            Assert.Equal("稻谷;玉米;", Names(FpManager.GetFpmx("2200", "00000001")));
+            string fpqh, fpkjh;
+            FpManager.SelectFpkjh("2200", out fpqh, out fpkjh);
+            Assert.Equal("00000001", fpkjh);
+        }
+
+        [Fact]
+        public void Job5_ItemNames()
+        {
+            Assert.Equal(1, FpManager.AddPm("大米"));
+            Assert.Equal(0, FpManager.AddPm("大米"));
+            Assert.Equal(1, FpManager.AddPm("O'Brien"));
+            Assert.Equal(new ArrayList { "大米", "O'Brien" }, FpManager.GetPm());
+        }
+
+        [Fact]
+        public void Job6_NamedParameters()
+        {
+            Assert.Equal(1, FpManager.AddCs("dw", "袋"));
+            Assert.Equal(1, FpManager.AddCs("dw", "箱"));
+            Assert.Equal(0, FpManager.AddCs("dw", "箱"));
+            Assert.Equal(new ArrayList { "袋", "箱" }, FpManager.GetCS1("dw"));
+            Assert.Equal(1, FpManager.DelCs("dw", "袋"));
+            Assert.Equal(new ArrayList { "箱" }, FpManager.GetCS1("dw"));
+            Assert.Empty(FpManager.GetCS1("无此参数"));
+        }
+
+        [Fact]
+        public void Job7_StockRanges()
+        {
+            string fpqh, fpkjh;
+            Assert.Equal(0, FpManager.SelectFpkjh("1100", out fpqh, out fpkjh));
+            Assert.Equal(1, FpManager.AddDownFpkc("1100", "00000101", "00000200", "2026-11-01", "2026-11-02"));
+            Assert.Equal(0, FpManager.AddDownFpkc("1100", "00000101", "00000200", "2026-11-01", "2026-11-02"));
+            Assert.Equal(-1, FpManager.AddDownFpkc("1100", "00000201", "00000300", "不是日期", "2026-11-02"));
+            Assert.Equal(1, FpManager.AddFpkc("1100", "00000001", "00000100"));
+            Assert.Equal(1, FpManager.SelectFpkjh("1100", out fpqh, out fpkjh));
+            Assert.Equal("00000001", fpqh);
+            Assert.Equal("", fpkjh);
+
+            Assert.Equal(-1, FpManager.UpdateFpkc("1100", "00000001", "00000100", "00000101"));
+            Assert.Equal(1, FpManager.UpdateFpkc("1100", "00000001", "00000100", "00000050"));
+            FpManager.SelectFpkjh("1100", out fpqh, out fpkjh);
+            Assert.Equal("00000050", fpkjh);
+
+            // A used-up range gives way to the next one.
+            FpManager.UpdateFpkc("1100", "00000001", "00000100", "00000100");
+            FpManager.SelectFpkjh("1100", out fpqh, out fpkjh);
+            Assert.Equal("00000101", fpqh);
+
+            Assert.Equal(1, FpManager.DelFpkc("1100", "00000101", "00000200"));
+            Assert.Equal(0, FpManager.SelectFpkjh("1100", out fpqh, out fpkjh));
+        }
+
+        [Fact]
+        public void Job8_PaymentSlipsOfAMonth()
+        {
+            Assert.Equal(1, FpManager.AddYjdData("1100", "2026-11-01", "3", "00000001", "00000003", "60.5", "备注"));
+            Assert.Equal(1, FpManager.AddYjdData("1100", "2026-12-01", "1", "00000004", "00000004", "20", ""));
+            Assert.Equal(-1, FpManager.AddYjdData("1100", "2026-11-02", "三", "00000005", "00000005", "20", ""));
+            ArrayList slips = FpManager.GetYjdData("2026-11-01");
+            Assert.Single(slips);
+            fpyjd yjd = (fpyjd)slips[0];
+            Assert.Equal("1100|3|00000001|00000003|60.5|备注", yjd.dm + "|" + yjd.fs + "|" + yjd.qh + "|" + yjd.zh + "|" + yjd.xse + "|" + yjd.bz);
+
+            Kjfp("00000002", new DateTime(2026, 11, 30, 23, 0, 0), Items("苹果"));
+            Kjfp("00000001", new DateTime(2026, 11, 1), Items("梨"));
+            Kjfp("00000003", new DateTime(2026, 12, 1), Items("桃"));
+            ArrayList issued = FpManager.GetYjdInitialData("2026-11-01");
+            Assert.Equal(2, issued.Count);
+            Assert.Equal("00000001", ((kpxx)issued[0]).hm);
+            Assert.Equal("00000002", ((kpxx)issued[1]).hm);
+            Assert.Equal("20", ((kpxx)issued[1]).je);
+
+            Assert.Equal(1, FpManager.DelYjd("2026-11-01"));
+            Assert.Empty(FpManager.GetYjdData("2026-11-01"));
+            Assert.Single(FpManager.GetYjdData("2026-12-01"));
+        }
+
+        [Fact]
+        public void Job9_UploadLogOfLastMonth()
+        {
+            DateTime thisMonth = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
+            Assert.Equal(1, FpManager.AddYjdLog("张三", DateTime.Now.ToString("yyyy-MM-dd"), thisMonth.AddMonths(-1).ToString("yyyy-MM-dd"), "1"));
+            Assert.Equal(1, FpManager.AddYjdLog("张三", DateTime.Now.ToString("yyyy-MM-dd"), thisMonth.AddDays(-1).ToString("yyyy-MM-dd"), "1"));
+            Assert.Equal(1, FpManager.AddYjdLog("张三", DateTime.Now.ToString("yyyy-MM-dd"), thisMonth.ToString("yyyy-MM-dd"), "1"));
+            Assert.Equal(1, FpManager.AddYjdLog("张三", DateTime.Now.ToString("yyyy-MM-dd"), thisMonth.AddMonths(-1).AddDays(-1).ToString("yyyy-MM-dd"), "1"));
+            Assert.Equal(2, FpManager.GetUploadOpCounts());
+        }
+
+        [Fact]
+        public void Job10_LockAndUnlock()
+        {
+            Assert.Equal(0, FpManager.GetLock());
+            Assert.Equal(1, FpManager.LockKp());
+            Assert.Equal(1, FpManager.GetLock());
+            Assert.Equal(1, FpManager.UnlockKp());
+            Assert.Equal(0, FpManager.GetLock());
+        }
+
+        [Fact]
+        public void Job12_DatabaseIsEncryptedBetweenCalls()
+        {
+            Assert.Equal(1, FpManager.AddPm("大米"));
+            OleDbConnection direct = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + FpManager.cpath + "fp.db");
+            OleDbCommand cmd = new OleDbCommand();
+            cmd.Connection = direct;
+            cmd.CommandText = "select * from pm";
+            direct.Open();
+            Assert.ThrowsAny<Exception>(() => cmd.ExecuteReader());
+            direct.Close();
+
+            // Encrypting twice and opening twice are both safe.
+            DBCon.EncryptDB("fp.db");
+            DBCon.createCon();
+            DBCon.createCon();
+            Assert.Equal(new ArrayList { "大米" }, FpManager.GetPm());
+        }
+    }
+}
