@@ -1463,7 +1463,8 @@ namespace dnkp
         public static int Updatefpmx(ArrayList fplist)
         {
             // Each entry is fpdm|fphm|spmc|gg|dw|sl|dj|je. The duplicate check below is keyed on
-            // fpdm and fphm.
+            // fpdm and fphm, and passes over the invoices that this run has inserted, so that every
+            // item of an invoice is copied.
             int i = -1;
             DBCon.createCon();            
             OleDbDataReader dr = null;
@@ -1478,7 +1479,7 @@ namespace dnkp
                 cmd.Connection = DBCon.oleDbCon;
                 cmd.Transaction = tran;
 
-                
+                ArrayList copied = new ArrayList();
                 
                 foreach (string os in fplist)
                 {
@@ -1491,12 +1492,12 @@ namespace dnkp
 
                     }
 
-                    if (dupCounts > 0)
+                    if (dupCounts > 0 && !copied.Contains(tt[0] + "|" + tt[1]))
                     {
                         i = 0;
-                        // break leaves the loop, and control falls through to the commit below.
-                        // Rows inserted before the first duplicate are kept, the rest of the list
-                        // is skipped, and the method still ends by returning 1.
+                        // break leaves the loop for the commit below. Rows inserted before the
+                        // first duplicate are kept, the rest of the list is skipped, and 0 is
+                        // returned.
                         break;
                     }
 
@@ -1521,10 +1522,11 @@ namespace dnkp
                     cmd.Parameters[7].Value = Convert.ToDouble(tt[7]);
                     cmd.ExecuteNonQuery();
                     cmd.Parameters.Clear();
+                    copied.Add(tt[0] + "|" + tt[1]);
                 }
 
                 tran.Commit();
-                i = 1;
+                if (i != 0) i = 1;
             }
             catch
             {
@@ -1574,8 +1576,8 @@ namespace dnkp
                     if (dupCounts > 0)
                     {
                         i = 0;
-                        // As in Updatefpmx, the break falls through to the commit. Ranges inserted
-                        // before the first duplicate stay in, and 1 is returned.
+                        // As in Updatefpmx, the break leaves for the commit. Ranges inserted
+                        // before the first duplicate stay in, and 0 is returned.
                         break;
                     }
                     
@@ -1597,7 +1599,7 @@ namespace dnkp
                 }
 
                 tran.Commit();
-                i = 1;
+                if (i != 0) i = 1;
             }
             catch
             {
@@ -1647,8 +1649,8 @@ namespace dnkp
                     if (dupCounts > 0)
                     {
                         i = 0;
-                        // As in Updatefpmx, the break falls through to the commit. Invoices
-                        // inserted before the first duplicate stay in, and 1 is returned.
+                        // As in Updatefpmx, the break leaves for the commit. Invoices
+                        // inserted before the first duplicate stay in, and 0 is returned.
                         break;
                     }
                     cmd.CommandText = "insert into kpxx(nsrsbh, fpdm, fphm, fpzl, gfdw, ssqq, ssqz, kprq, tbrq, spmc, fpje, zf, kpr, hyfl) values(@nsrsbh, @fpdm, @fphm, @fpzl, @gfdw, @ssqq, @ssqz, @kprq, @tbrq, @spmc, @fpje, @zf, @kpr, @hyfl)";
@@ -1701,7 +1703,7 @@ namespace dnkp
                 }
 
                 tran.Commit();
-                i = 1;
+                if (i != 0) i = 1;
             }
             catch
             {
@@ -1743,6 +1745,11 @@ namespace dnkp
                     if (tt[0].Equals("nsrsbh")||tt[0].Equals("orien"))
                     {
                         cmd.CommandText = "update xtcs set csz=@csz where csmc=@csmc";
+                        // OleDb binds by position, and csz stands first here.
+                        cmd.Parameters.Add("@csz", OleDbType.VarChar, 100);
+                        cmd.Parameters.Add("@csmc", OleDbType.VarChar, 50);
+                        cmd.Parameters[0].Value = tt[1];
+                        cmd.Parameters[1].Value = tt[0];
                     }
                     else
                     {
@@ -1757,25 +1764,22 @@ namespace dnkp
                         if (dupCounts > 0)
                         {
                             i = 0;
-                            // As in Updatefpmx, the break falls through to the commit. Earlier
-                            // parameters stay in, and 1 is returned.
+                            // As in Updatefpmx, the break leaves for the commit. Earlier
+                            // parameters stay in, and 0 is returned.
                             break;
                         }
                         cmd.CommandText = "insert into xtcs(csmc, csz) values(@csmc, @csz)";
+                        cmd.Parameters.Add("@csmc", OleDbType.VarChar, 50);
+                        cmd.Parameters.Add("@csz", OleDbType.VarChar, 100);
+                        cmd.Parameters[0].Value = tt[0];
+                        cmd.Parameters[1].Value = tt[1];
                     }
-                    cmd.Parameters.Add("@csmc", OleDbType.VarChar, 50);
-                    cmd.Parameters.Add("@csz", OleDbType.VarChar, 100);
-                    cmd.Parameters[0].Value = tt[0];
-                    
-                    cmd.Parameters[1].Value = tt[1];
-                    
-                    
                     cmd.ExecuteNonQuery();
                     cmd.Parameters.Clear();
                 }
 
                 tran.Commit();
-                i = 1;
+                if (i != 0) i = 1;
             }
             catch
             {

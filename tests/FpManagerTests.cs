@@ -53,6 +53,45 @@ namespace dnkp.Tests
                 "00000001", "零售", "");
         }
 
+        // Runs one statement with its values on another database file, as an old version would have written it.
+        private static void Exec(string path, string sql, params object[] values)
+        {
+            OleDbConnection con = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + path);
+            OleDbCommand cmd = new OleDbCommand();
+            cmd.Connection = con;
+            cmd.CommandText = sql;
+            foreach (object value in values)
+            {
+                cmd.Parameters.Add("@v", OleDbType.VarChar).Value = value;
+            }
+            con.Open();
+            cmd.ExecuteNonQuery();
+            con.Close();
+        }
+
+        // An old version's database: one invoice kind, a two-item and a one-item invoice, a range,
+        // an issued invoice, three parameters and an item name.
+        private static string MakeOldDb()
+        {
+            string old = FpManager.cpath + "old.db";
+            File.WriteAllBytes(old, shipped);
+            Exec(old, "delete * from xtcs");
+            Exec(old, "insert into dm_fp(fpdm, fpmc, fpxe) values(@fpdm, @fpmc, @fpxe)", "3300", "旧发票", "1000");
+            Exec(old, "insert into fpmx values(@fpdm, @fphm, @spmc, @gg, @dw, @sl, @dj, @je)", "3300", "00000007", "桃", "", "斤", 2, 3.5, 7);
+            Exec(old, "insert into fpmx values(@fpdm, @fphm, @spmc, @gg, @dw, @sl, @dj, @je)", "3300", "00000007", "李", "", "斤", 1, 3, 3);
+            Exec(old, "insert into fpmx values(@fpdm, @fphm, @spmc, @gg, @dw, @sl, @dj, @je)", "3300", "00000008", "杏", "", "斤", 1, 2, 2);
+            Exec(old, "insert into kcxx(fpdm, fpqh, fpzh, fpkjh, lrrq, xgrq) values(@fpdm, @fpqh, @fpzh, @fpkjh, @lrrq, @xgrq)",
+                "3300", "00000001", "00000100", "00000008", new DateTime(2025, 1, 2), new DateTime(2025, 1, 5));
+            Exec(old, "insert into kpxx(nsrsbh, fpdm, fphm, gfdw, ssqq, ssqz, kprq, tbrq, spmc, fpje, zf, kpr, hyfl) values(@nsrsbh, @fpdm, @fphm, @gfdw, @ssqq, @ssqz, @kprq, @tbrq, @spmc, @fpje, @zf, @kpr, @hyfl)",
+                "999", "3300", "00000007", "买方", new DateTime(2025, 1, 1), new DateTime(2025, 1, 31), new DateTime(2025, 1, 5),
+                new DateTime(2025, 1, 5), "水果", 10.0, "N", "开票人", "零售");
+            Exec(old, "insert into xtcs values(@csmc, @csz)", "nsrsbh", "999");
+            Exec(old, "insert into xtcs values(@csmc, @csz)", "orien", "1");
+            Exec(old, "insert into xtcs values(@csmc, @csz)", "other", "v");
+            Exec(old, "insert into pm values(@pm)", "旧品名");
+            return old;
+        }
+
         [Fact]
         public void Job1_SystemParameters()
         {
@@ -217,6 +256,37 @@ namespace dnkp.Tests
             Assert.Equal(1, FpManager.GetLock());
             Assert.Equal(1, FpManager.UnlockKp());
             Assert.Equal(0, FpManager.GetLock());
+        }
+
+        [Fact]
+        public void Job11_UpgradeFromOldDatabase()
+        {
+            Assert.Equal(1, FpManager.UpdateVersion(MakeOldDb()));
+
+            Assert.Equal("旧发票", FpManager.GetFpmcByDm("3300"));
+            Assert.Equal("桃;李;", Names(FpManager.GetFpmx("3300", "00000007")));
+            Assert.Equal("杏;", Names(FpManager.GetFpmx("3300", "00000008")));
+            string fpqh, fpkjh;
+            FpManager.SelectFpkjh("3300", out fpqh, out fpkjh);
+            Assert.Equal("00000008", fpkjh);
+            ArrayList issued = FpManager.GetYjdInitialData("2025-01-01");
+            Assert.Equal("00000007", ((kpxx)Assert.Single(issued)).hm);
+            xtcs cs = new xtcs();
+            FpManager.GetCS(ref cs);
+            Assert.Equal("999", cs.nsrsbh);
+            Assert.Equal("1", cs.orientation);
+            Assert.Equal(new ArrayList { "v" }, FpManager.GetCS1("other"));
+            Assert.Equal(new ArrayList { "旧品名" }, FpManager.GetCS1("pm"));
+        }
+
+        [Fact]
+        public void Job11_SecondUpgradeStopsAtTheInvoicesAlreadyCopied()
+        {
+            string old = MakeOldDb();
+            FpManager.UpdateVersion(old);
+            Assert.Equal(0, FpManager.UpdateVersion(old));
+            Assert.Equal("桃;李;", Names(FpManager.GetFpmx("3300", "00000007")));
+            Assert.Single(FpManager.GetYjdInitialData("2025-01-01"));
         }
 
         [Fact]
