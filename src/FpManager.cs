@@ -68,7 +68,7 @@ namespace dnkp
             }
             finally
             {
-                or.Close();
+                if (or != null) or.Close();
                 DBCon.oleDbCon.Close();
             }
             DBCon.EncryptDB("fp.db");
@@ -476,7 +476,7 @@ namespace dnkp
             }
             finally
             {
-                dr.Close();
+                if (dr != null) dr.Close();
                 DBCon.oleDbCon.Close();
             }
             DBCon.EncryptDB("fp.db");
@@ -503,7 +503,7 @@ namespace dnkp
                     fp.fpdm = dr.GetString(0);
                     if (dr.GetString(1) == null) { fp.fpmc = ""; }
                     else { fp.fpmc = dr.GetString(1); }
-                    al.Add(fp);
+                    if (fp.fpmc == fpmc) { al.Add(fp); }
                 }
 
             }
@@ -520,7 +520,7 @@ namespace dnkp
             }
             finally
             {
-                dr.Close();
+                if (dr != null) dr.Close();
                 DBCon.oleDbCon.Close();
             }
             DBCon.EncryptDB("fp.db");
@@ -567,7 +567,7 @@ namespace dnkp
             }
             finally
             {
-                dr.Close();
+                if (dr != null) dr.Close();
                 DBCon.oleDbCon.Close();
             }
             DBCon.EncryptDB("fp.db");
@@ -604,7 +604,7 @@ namespace dnkp
             }
             finally
             {
-                dr.Close();
+                if (dr != null) dr.Close();
                 DBCon.oleDbCon.Close();
             }
             DBCon.EncryptDB("fp.db");
@@ -688,7 +688,7 @@ namespace dnkp
             }
             finally
             {
-                dr.Close();
+                if (dr != null) dr.Close();
                 DBCon.oleDbCon.Close();
             }
             DBCon.EncryptDB("fp.db");
@@ -1175,7 +1175,7 @@ namespace dnkp
             }
             finally
             {
-                dr.Close();
+                if (dr != null) dr.Close();
                 DBCon.oleDbCon.Close();
             }
             DBCon.EncryptDB("fp.db");
@@ -1221,7 +1221,7 @@ namespace dnkp
             }
             finally
             {
-                dr.Close();
+                if (dr != null) dr.Close();
                 DBCon.oleDbCon.Close();
             }
             DBCon.EncryptDB("fp.db");
@@ -1335,7 +1335,7 @@ namespace dnkp
             }
             finally
             {
-                dr.Close();
+                if (dr != null) dr.Close();
                 DBCon.oleDbCon.Close();
             }
             DBCon.EncryptDB("fp.db");
@@ -1959,7 +1959,7 @@ namespace dnkp
             }
             finally
             {
-                dr.Close();
+                if (dr != null) dr.Close();
                 DBCon.oleDbCon.Close();
             }
             DBCon.EncryptDB("fp.db");
@@ -1997,7 +1997,7 @@ namespace dnkp
             }
             finally
             {
-                dr.Close();
+                if (dr != null) dr.Close();
                 DBCon.oleDbCon.Close();
             }
             DBCon.EncryptDB("fp.db");

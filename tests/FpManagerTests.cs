@@ -307,5 +307,35 @@ namespace dnkp.Tests
             DBCon.createCon();
             Assert.Equal(new ArrayList { "大米" }, FpManager.GetPm());
         }
+
+        [Fact]
+        public void GetDmFpByMc_ReturnsOnlyKindsOfThatName()
+        {
+            FpManager.AddFp("1100", "普通发票");
+            FpManager.AddFp("2200", "农产品");
+            ArrayList kinds = FpManager.GetDmFpByMc("农产品");
+            Assert.Equal("2200", ((dm_fp)Assert.Single(kinds)).fpdm);
+            Assert.Empty(FpManager.GetDmFpByMc("无此名称"));
+        }
+
+        [Fact]
+        public void Readers_ThrowMyExceptionWhenTheDatabaseCannotBeRead()
+        {
+            File.WriteAllText(FpManager.cpath + "fp.db", "not a database");
+            Assert.Throws<MyException>(() => FpManager.GetPm());
+            File.Delete(FpManager.cpath + "fp.db");
+            xtcs cs = new xtcs();
+            Assert.False(FpManager.GetCS(ref cs));
+            Assert.Throws<MyException>(() => FpManager.GetDmFp());
+            Assert.Throws<MyException>(() => FpManager.GetDmFpByMc("农产品"));
+            Assert.Throws<MyException>(() => FpManager.GetFpmx("1100", "00000001"));
+            Assert.Throws<MyException>(() => FpManager.GetCS1("dw"));
+            Assert.Throws<MyException>(() => FpManager.GetYjdData("2026-11-01"));
+            Assert.Throws<MyException>(() => FpManager.GetYjdInitialData("2026-11-01"));
+            Assert.Throws<MyException>(() => FpManager.GetFpmcByDm("1100"));
+            Assert.Throws<MyException>(() => FpManager.GetLock());
+            Assert.Throws<MyException>(() => FpManager.GetUploadOpCounts());
+            Assert.Throws<MyException>(() => FpManager.LockKp());
+        }
     }
 }
