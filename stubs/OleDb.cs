@@ -131,7 +131,7 @@ namespace System.Data.OleDb
 
         public int ExecuteNonQuery()
         {
-            using (SqliteCommand command = ToSqlite())
+            using (SqliteCommand command = ToSqliteCommand())
             {
                 return command.ExecuteNonQuery();
             }
@@ -139,13 +139,13 @@ namespace System.Data.OleDb
 
         public OleDbDataReader ExecuteReader()
         {
-            return new OleDbDataReader(ToSqlite().ExecuteReader());
+            return new OleDbDataReader(ToSqliteCommand().ExecuteReader());
         }
 
         // Access SQL to SQLite's: "delete * from" drops its "*", a #date# literal becomes the text
         // that dates are stored as, and each @name outside a quoted literal binds by position, as
         // in OleDb, whatever its name. The command runs in the connection's open transaction.
-        private SqliteCommand ToSqlite()
+        private SqliteCommand ToSqliteCommand()
         {
             SqliteCommand command = Connection.sqlite.CreateCommand();
             command.Transaction = Connection.transaction;
@@ -177,7 +177,7 @@ namespace System.Data.OleDb
                         end++;
                     }
                     sql.Append("@p").Append(n);
-                    command.Parameters.AddWithValue("@p" + n, ToSqlite(Parameters[n].Value));
+                    command.Parameters.AddWithValue("@p" + n, ToSqliteValue(Parameters[n].Value));
                     n++;
                 }
                 else
@@ -190,7 +190,7 @@ namespace System.Data.OleDb
             return command;
         }
 
-        private static object ToSqlite(object value)
+        private static object ToSqliteValue(object value)
         {
             if (value == null)
             {
