@@ -53,7 +53,7 @@ namespace dnkp.Tests
                 "00000001", "零售", "");
         }
 
-        // Runs one statement with its values on another database file, as an old version would have written it.
+        // Runs one statement with its values on a database file, past FpManager.
         private static void Exec(string path, string sql, params object[] values)
         {
             OleDbConnection con = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + path);
@@ -64,9 +64,15 @@ namespace dnkp.Tests
             {
                 cmd.Parameters.Add("@v", OleDbType.VarChar).Value = value;
             }
-            con.Open();
-            cmd.ExecuteNonQuery();
-            con.Close();
+            try
+            {
+                con.Open();
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                con.Close();
+            }
         }
 
         // An old version's database: one invoice kind, a two-item and a one-item invoice, a range,
@@ -293,13 +299,7 @@ namespace dnkp.Tests
         public void Job12_DatabaseIsEncryptedBetweenCalls()
         {
             Assert.Equal(1, FpManager.AddPm("大米"));
-            OleDbConnection direct = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + FpManager.cpath + "fp.db");
-            OleDbCommand cmd = new OleDbCommand();
-            cmd.Connection = direct;
-            cmd.CommandText = "select * from pm";
-            direct.Open();
-            Assert.ThrowsAny<Exception>(() => cmd.ExecuteReader());
-            direct.Close();
+            Assert.ThrowsAny<Exception>(() => Exec(FpManager.cpath + "fp.db", "select * from pm"));
 
             // Encrypting twice and opening twice are both safe.
             DBCon.EncryptDB("fp.db");
