@@ -1491,6 +1491,7 @@ namespace dnkp
                         dupCounts = dr.GetInt32(0);
 
                     }
+                    dr.Close();
 
                     if (dupCounts > 0 && !copied.Contains(tt[0] + "|" + tt[1]))
                     {
@@ -1572,6 +1573,7 @@ namespace dnkp
                         dupCounts = dr.GetInt32(0);
 
                     }
+                    dr.Close();
 
                     if (dupCounts > 0)
                     {
@@ -1645,6 +1647,7 @@ namespace dnkp
                         dupCounts = dr.GetInt32(0);
 
                     }
+                    dr.Close();
 
                     if (dupCounts > 0)
                     {
@@ -1760,6 +1763,7 @@ namespace dnkp
                             dupCounts = dr.GetInt32(0);
 
                         }
+                        dr.Close();
 
                         if (dupCounts > 0)
                         {
