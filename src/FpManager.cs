@@ -36,23 +36,23 @@ namespace dnkp
             // exception.
             DBCon.createCon();
             bool b = false;
-            OleDbDataReader or = null;
+            OleDbDataReader dr = null;
             try
             {
-                or = DBCon.QueryDb("select csmc,csz from xtcs ");
-                while (or.Read())
+                dr = DBCon.QueryDb("select csmc,csz from xtcs ");
+                while (dr.Read())
                 {
-                    if (or.GetString(0).Equals("nsrsbh"))
+                    if (dr.GetString(0).Equals("nsrsbh"))
                     {
-                        sxtcs.nsrsbh = or.GetValue(1).ToString();
+                        sxtcs.nsrsbh = dr.GetValue(1).ToString();
                     }
-                    else if (or.GetString(0).Equals("orien"))
+                    else if (dr.GetString(0).Equals("orien"))
                     {
-                        sxtcs.orientation = or.GetValue(1).ToString();
+                        sxtcs.orientation = dr.GetValue(1).ToString();
                     }
-                    else if (or.GetString(0).Equals("lock"))
+                    else if (dr.GetString(0).Equals("lock"))
                     {
-                        sxtcs.lockvalue = or.GetValue(1).ToString();
+                        sxtcs.lockvalue = dr.GetValue(1).ToString();
                     }
                 }
 
@@ -68,7 +68,7 @@ namespace dnkp
             }
             finally
             {
-                if (or != null) or.Close();
+                if (dr != null) dr.Close();
                 DBCon.oleDbCon.Close();
             }
             DBCon.EncryptDB("fp.db");
@@ -211,7 +211,7 @@ namespace dnkp
                     // OleDb binds parameters by position, not by name, so the Add order below must
                     // follow the placeholder order. The insert names no columns, so kpxx must have
                     // exactly these sixteen columns in this order.
-                    cmd.CommandText = "insert into kpxx values(@nsrbh,@fpdm,@fphm,@fpzl,@gfdw,@ssqq,@ssqz,@kprq,@tbrq,@spmc,@fpje,@zf,@skr,@kpr,@hyfl,@bz)";
+                    cmd.CommandText = "insert into kpxx values(@nsrsbh,@fpdm,@fphm,@fpzl,@gfdw,@ssqq,@ssqz,@kprq,@tbrq,@spmc,@fpje,@zf,@skr,@kpr,@hyfl,@bz)";
                     
                     cmd.Parameters.Add("@nsrsbh", OleDbType.VarChar, 20);
                     cmd.Parameters.Add("@fpdm", OleDbType.VarChar, 20);
@@ -342,7 +342,7 @@ namespace dnkp
                     cmd.Transaction = tran;
                     // Binding is by position, so the 21 Add calls below must follow the column
                     // order of kpxx_ncp.
-                    cmd.CommandText = "insert into kpxx_ncp values(@nsrbh,@fpdm,@fphm,@fpzl,@gfdw_csr,@ssqq,@ssqz,@kprq,@tbrq,@spmc,@fpje,@zf,@skr,@kpr,@sfzh_sh,@dh,@dz,@jsje,@kcl,@se,@bz)";
+                    cmd.CommandText = "insert into kpxx_ncp values(@nsrsbh,@fpdm,@fphm,@fpzl,@gfdw_csr,@ssqq,@ssqz,@kprq,@tbrq,@spmc,@fpje,@zf,@skr,@kpr,@sfzh_sh,@dh,@dz,@jsje,@kcl,@se,@bz)";
 
                     cmd.Parameters.Add("@nsrsbh", OleDbType.VarChar, 20);
                     cmd.Parameters.Add("@fpdm", OleDbType.VarChar, 20);
@@ -361,7 +361,7 @@ namespace dnkp
                     cmd.Parameters.Add("@sfzh_sh", OleDbType.VarChar, 50);
                     cmd.Parameters.Add("@dh", OleDbType.VarChar, 50);
                     cmd.Parameters.Add("@dz", OleDbType.VarChar, 50);
-                    cmd.Parameters.Add("@jeje", OleDbType.Numeric);
+                    cmd.Parameters.Add("@jsje", OleDbType.Numeric);
                     cmd.Parameters.Add("@kcl", OleDbType.Numeric);
                     cmd.Parameters.Add("@se", OleDbType.Numeric);
                     cmd.Parameters.Add("@bz", OleDbType.VarChar, 100);
@@ -721,10 +721,8 @@ namespace dnkp
                     cmd = new OleDbCommand();
                     cmd.Connection = DBCon.oleDbCon;
                     cmd.CommandText = "insert into xtcs values(@csmc,@csz)";
-                    // Both parameters are named @csmc. Binding is by position, so the first fills
-                    // csmc and the second fills csz.
                     cmd.Parameters.Add("@csmc", OleDbType.VarChar, 50);
-                    cmd.Parameters.Add("@csmc", OleDbType.VarChar, 100);
+                    cmd.Parameters.Add("@csz", OleDbType.VarChar, 100);
                     cmd.Parameters[0].Value = csmc;
                     cmd.Parameters[1].Value = csz;
                     cmd.ExecuteNonQuery();
@@ -764,7 +762,7 @@ namespace dnkp
                 cmd.Connection = DBCon.oleDbCon;
                 cmd.CommandText = "delete * from xtcs where csmc=@csmc and csz=@csz";
                 cmd.Parameters.Add("@csmc", OleDbType.VarChar, 50);
-                cmd.Parameters.Add("@csmc", OleDbType.VarChar, 100);
+                cmd.Parameters.Add("@csz", OleDbType.VarChar, 100);
                 cmd.Parameters[0].Value = csmc;
                 cmd.Parameters[1].Value = csz;
                 DBCon.oleDbCon.Open();
@@ -965,7 +963,7 @@ namespace dnkp
                 cmd.Connection = DBCon.oleDbCon;
                 DBCon.oleDbCon.Open();
                 cmd.CommandText = "update kcxx set fpkjh=@fpkjh,xgrq=@xgrq where fpdm=@fpdm and fpqh=@fpqh and fpzh=@fpzh";
-                cmd.Parameters.Add("@kpkjh", OleDbType.VarChar, 20);
+                cmd.Parameters.Add("@fpkjh", OleDbType.VarChar, 20);
                 cmd.Parameters.Add("@xgrq", OleDbType.Date);
                 cmd.Parameters.Add("@fpdm", OleDbType.VarChar, 20);
                 cmd.Parameters.Add("@fpqh", OleDbType.VarChar, 20);
