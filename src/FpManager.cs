@@ -15,7 +15,7 @@ namespace dnkp
 	/// </summary>
 	public class FpManager
     {
-        public static string cpath = System.AppDomain.CurrentDomain.BaseDirectory.ToString();
+        public static string cpath = System.AppDomain.CurrentDomain.BaseDirectory;
 
         //转义SQL字符串中的单引号
         private static string SqlText(string s)
@@ -828,7 +828,6 @@ namespace dnkp
 
             DBCon.createCon();
 
-            OleDbDataReader dr = null;
             OleDbCommand cmd = null;
             try
             {
@@ -863,7 +862,6 @@ namespace dnkp
             }
             finally
             {
-                if (dr != null) dr.Close();
                 DBCon.oleDbCon.Close();
             }
             DBCon.EncryptDB("fp.db");
@@ -955,7 +953,6 @@ namespace dnkp
 
             DBCon.createCon();
 
-            OleDbDataReader dr = null;
             OleDbCommand cmd = null;
             try
             {
@@ -984,7 +981,6 @@ namespace dnkp
             }
             finally
             {
-                if (dr != null) dr.Close();
                 DBCon.oleDbCon.Close();
             }
             DBCon.EncryptDB("fp.db");
@@ -997,7 +993,6 @@ namespace dnkp
             // Returns 1 whenever the delete ran, also when no range matched.
             int i = -1;
             DBCon.createCon();
-            OleDbDataReader dr = null;
             OleDbCommand cmd = null;
             try
             {
@@ -1022,7 +1017,6 @@ namespace dnkp
             }
             finally
             {
-                if (dr != null) dr.Close();
                 DBCon.oleDbCon.Close();
             }
             DBCon.EncryptDB("fp.db");
@@ -1087,7 +1081,6 @@ namespace dnkp
             int i = -1;
 
             DBCon.createCon();
-            OleDbDataReader dr = null;
             OleDbCommand cmd = null;
             try
             {
@@ -1120,7 +1113,6 @@ namespace dnkp
             }
             finally
             {
-                if (dr != null) dr.Close();
                 DBCon.oleDbCon.Close();
             }
             DBCon.EncryptDB("fp.db");
@@ -1269,7 +1261,6 @@ namespace dnkp
             int i = -1;
 
             DBCon.createCon();
-            OleDbDataReader dr = null;
             OleDbCommand cmd = null;
             try
             {
@@ -1297,7 +1288,6 @@ namespace dnkp
             }
             finally
             {
-                if (dr != null) dr.Close();
                 DBCon.oleDbCon.Close();
             }
             DBCon.EncryptDB("fp.db");
@@ -1405,7 +1395,6 @@ namespace dnkp
             // row of this run.
             int i = -1;
             DBCon.createCon();            
-            OleDbDataReader dr = null;
             OleDbCommand cmd = null;
             // Open and BeginTransaction run before the try. A failure here throws to the caller,
             // which UpdateVersion turns into -1.
@@ -1449,7 +1438,6 @@ namespace dnkp
             }
             finally
             {
-                if (dr != null) dr.Close();
                 DBCon.oleDbCon.Close();
             }
             DBCon.EncryptDB("fp.db");
@@ -1802,7 +1790,6 @@ namespace dnkp
         {
             int i = -1;
             DBCon.createCon();            
-            OleDbDataReader dr = null;
             OleDbCommand cmd = null;
             DBCon.oleDbCon.Open();
             OleDbTransaction tran = DBCon.oleDbCon.BeginTransaction();
@@ -1839,7 +1826,6 @@ namespace dnkp
             }
             finally
             {
-                if (dr != null) dr.Close();
                 DBCon.oleDbCon.Close();
             }
             DBCon.EncryptDB("fp.db");
