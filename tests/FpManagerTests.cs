@@ -99,7 +99,7 @@ namespace dnkp.Tests
         }
 
         [Fact]
-        public void Job1_SystemParameters()
+        public void SystemParameters()
         {
             Assert.Equal(1, FpManager.ModifyCS("110101000000001"));
             Assert.Equal(1, FpManager.UpdateOrien("1"));
@@ -111,7 +111,7 @@ namespace dnkp.Tests
         }
 
         [Fact]
-        public void Job2_InvoiceKinds()
+        public void InvoiceKinds()
         {
             Assert.Equal(1, FpManager.AddFp("1100", "普通发票"));
             Assert.Equal(0, FpManager.AddFp("1100", "另一名称"));
@@ -125,7 +125,7 @@ namespace dnkp.Tests
         }
 
         [Fact]
-        public void Job3_IssueInvoice()
+        public void IssueInvoice()
         {
             FpManager.AddFpkc("1100", "00000001", "00000100");
             Assert.Equal(1, Kjfp("00000005", DateTime.Now, Items("苹果", "梨")));
@@ -145,7 +145,7 @@ namespace dnkp.Tests
         }
 
         [Fact]
-        public void Job3_FailedItemRollsBackTheWholeInvoice()
+        public void FailedItemRollsBackTheWholeInvoice()
         {
             FpManager.AddFpkc("1100", "00000001", "00000100");
             ArrayList mxxx = Items("苹果");
@@ -159,7 +159,7 @@ namespace dnkp.Tests
         }
 
         [Fact]
-        public void Job4_IssueAgriculturalInvoice()
+        public void IssueAgriculturalInvoice()
         {
             FpManager.AddFpkc("2200", "00000001", "00000050");
             Assert.Equal(1, FpManager.KJFP_Ncp("123", "2200", "00000001", "1", "农户", DateTime.Now, DateTime.Now, DateTime.Now,
@@ -171,7 +171,7 @@ namespace dnkp.Tests
         }
 
         [Fact]
-        public void Job5_ItemNames()
+        public void ItemNames()
         {
             Assert.Equal(1, FpManager.AddPm("大米"));
             Assert.Equal(0, FpManager.AddPm("大米"));
@@ -180,7 +180,7 @@ namespace dnkp.Tests
         }
 
         [Fact]
-        public void Job6_NamedParameters()
+        public void NamedParameters()
         {
             Assert.Equal(1, FpManager.AddCs("dw", "袋"));
             Assert.Equal(1, FpManager.AddCs("dw", "箱"));
@@ -192,7 +192,7 @@ namespace dnkp.Tests
         }
 
         [Fact]
-        public void Job7_StockRanges()
+        public void StockRanges()
         {
             string fpqh, fpkjh;
             Assert.Equal(0, FpManager.SelectFpkjh("1100", out fpqh, out fpkjh));
@@ -219,7 +219,7 @@ namespace dnkp.Tests
         }
 
         [Fact]
-        public void Job8_PaymentSlipsOfAMonth()
+        public void PaymentSlipsOfAMonth()
         {
             Assert.Equal(1, FpManager.AddYjdData("1100", "2026-11-01", "3", "00000001", "00000003", "60.5", "备注"));
             Assert.Equal(1, FpManager.AddYjdData("1100", "2026-12-01", "1", "00000004", "00000004", "20", ""));
@@ -244,7 +244,7 @@ namespace dnkp.Tests
         }
 
         [Fact]
-        public void Job9_UploadLogOfLastMonth()
+        public void UploadLogOfLastMonth()
         {
             DateTime thisMonth = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
             Assert.Equal(1, FpManager.AddYjdLog("张三", DateTime.Now.ToString("yyyy-MM-dd"), thisMonth.AddMonths(-1).ToString("yyyy-MM-dd"), "1"));
@@ -255,7 +255,7 @@ namespace dnkp.Tests
         }
 
         [Fact]
-        public void Job10_LockAndUnlock()
+        public void LockAndUnlock()
         {
             Assert.Equal(0, FpManager.GetLock());
             Assert.Equal(1, FpManager.LockKp());
@@ -265,7 +265,7 @@ namespace dnkp.Tests
         }
 
         [Fact]
-        public void Job11_UpgradeFromOldDatabase()
+        public void UpgradeFromOldDatabase()
         {
             Assert.Equal(1, FpManager.UpdateVersion(MakeOldDb()));
 
@@ -286,7 +286,7 @@ namespace dnkp.Tests
         }
 
         [Fact]
-        public void Job11_SecondUpgradeStopsAtTheInvoicesAlreadyCopied()
+        public void SecondUpgradeStopsAtTheInvoicesAlreadyCopied()
         {
             string old = MakeOldDb();
             FpManager.UpdateVersion(old);
@@ -296,7 +296,7 @@ namespace dnkp.Tests
         }
 
         [Fact]
-        public void Job12_DatabaseIsEncryptedBetweenCalls()
+        public void DatabaseIsEncryptedBetweenCalls()
         {
             Assert.Equal(1, FpManager.AddPm("大米"));
             Assert.ThrowsAny<Exception>(() => Exec(FpManager.cpath + "fp.db", "select * from pm"));
